@@ -4,6 +4,11 @@ using System.DirectoryServices;
 
 namespace telsaTia.ADExtractor.Core.Exporters
 {
+	public interface ISearchResultExporter<T>
+	{
+		void Export(QueryInformation query, SearchResultCollection searchResults, T configuration);
+	}
+
 	public class LogEventArgs : EventArgs
 	{
 		public LogEventArgs(TraceEventType severity, string message)
