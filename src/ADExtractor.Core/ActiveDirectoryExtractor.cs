@@ -2,7 +2,7 @@ using System;
 using System.DirectoryServices;
 using System.Linq;
 using telsaTia.ADExtractor.Core.Formatters;
-using Format = telsaTia.ADExtractor.Core.Formatters.Format;
+using Format = telsaTia.ADExtractor.Core.Formatters.IFormatter;
 
 namespace telsaTia.ADExtractor.Core
 {

@@ -47,7 +47,7 @@ namespace telsaTia.ADExtractor.Core.Extensions
 		/// <param name="configData"></param>
 		/// <param name="schemas"></param>
 		/// <returns></returns>
-		public static T Load<T>(Stream configData, XmlSchemaSet schemas) where T : class
+		public static T Load<T>(this Stream configData, XmlSchemaSet schemas = null) where T : class
 		{
 			if (configData == null)
 				throw new ArgumentNullException("configData");
