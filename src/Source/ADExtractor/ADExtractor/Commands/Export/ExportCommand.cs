@@ -3,6 +3,7 @@ using System.DirectoryServices;
 using System.IO;
 using CommandLineParser.Arguments;
 using telsaTia.ADExtractor.Core;
+using telsaTia.ADExtractor.Core.Exporters.Csv;
 
 namespace telsaTia.ADExtractor
 {
@@ -46,7 +47,7 @@ namespace telsaTia.ADExtractor
             var queryInformation = new QueryInformation
             {
                 Query = Query,
-                PropertiesToLoad = PropertiesToLoad.Split(','),
+                PropertiesToLoad = AdPropertyInfo.Parse(PropertiesToLoad.Split(',')),
                 LdapConnectionString = LdapConnectionString,
                 Username = LdapUsername,
                 Password = LdapPassword
