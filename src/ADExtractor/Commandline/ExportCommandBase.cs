@@ -156,10 +156,14 @@ namespace telsaTia.ADExtractor
 		/// <returns></returns>
 		protected virtual QueryInformation BuildQueryInformation()
 		{
+			var properties = AdPropertyInfo.Parse(PropertiesToLoad.Split(','));
+			foreach (var property in properties)
+				property.ValueSeparator = MultiValueSeparator;
+
 			var query = new QueryInformation
 			{
 				Query = Query,
-				PropertiesToLoad = AdPropertyInfo.Parse(PropertiesToLoad.Split(',')),
+				PropertiesToLoad = properties,
 				LdapConnectionString = LdapConnectionString, 
 				Username = LdapUsername, 
 				Password = LdapPassword,
