@@ -11,8 +11,6 @@ namespace telsaTia.ADExtractor.Tests
 	/// </summary>
 	public class ExportJobTests
 	{
-		private const int UsageExitCode = 256 - 3;
-		private const int ErrorExitCode = 256 - 4;
 		private const string Users = "(objectClass=inetOrgPerson)";
 		private const string AlicePath = "ldap://127.0.0.1:3890/cn=Alice Admin,ou=Users,dc=example,dc=test";
 
@@ -111,14 +109,14 @@ namespace telsaTia.ADExtractor.Tests
 			var unknownExporter = new ProgramRunner().Run("XML", "-q", Users, "-f", "cn");
 			var noQuery = new ProgramRunner().Run("CSV", "-f", "cn");
 
-			Assert.Equal(ErrorExitCode, wrongPassword.ExitCode);
+			Assert.Equal(ProgramRunner.ErrorExitCode, wrongPassword.ExitCode);
 			Assert.Contains("An error occurred: Invalid Credentials", wrongPassword.Error);
 			Assert.Single(Directory.GetFiles(wrongPassword.WorkDir, "error_*.log"));
-			Assert.Equal(ErrorExitCode, noServer.ExitCode);
+			Assert.Equal(ProgramRunner.ErrorExitCode, noServer.ExitCode);
 			Assert.Contains("An error occurred: Connect Error", noServer.Error);
-			Assert.Equal(UsageExitCode, unknownExporter.ExitCode);
+			Assert.Equal(ProgramRunner.UsageExitCode, unknownExporter.ExitCode);
 			Assert.Contains("Don't know how to export to", unknownExporter.Error);
-			Assert.Equal(UsageExitCode, noQuery.ExitCode);
+			Assert.Equal(ProgramRunner.UsageExitCode, noQuery.ExitCode);
 			Assert.Contains("-f, --fields", noQuery.Output);
 			Assert.Contains("--query is mandatory", noQuery.Error);
 		}
@@ -129,11 +127,11 @@ namespace telsaTia.ADExtractor.Tests
 			var csv = new ProgramRunner().Run("/?");
 			var sql = new ProgramRunner().Run("sql", "/?");
 
-			Assert.Equal(UsageExitCode, csv.ExitCode);
+			Assert.Equal(ProgramRunner.UsageExitCode, csv.ExitCode);
 			Assert.Contains("### ADExtractor V. 1.0.0", csv.Output);
 			Assert.Contains("-v, --venqot", csv.Output);
 			Assert.Contains("[Dump] CSV -q", csv.Output);
-			Assert.Equal(UsageExitCode, sql.ExitCode);
+			Assert.Equal(ProgramRunner.UsageExitCode, sql.ExitCode);
 			Assert.Contains("-i, --input (mandatory)", sql.Output);
 			Assert.DoesNotContain("--venqot", sql.Output);
 			Assert.Contains("Mono Sqlite Provider (Mono.Data.Sqlite)", sql.Output);

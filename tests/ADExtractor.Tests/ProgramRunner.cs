@@ -13,6 +13,8 @@ namespace telsaTia.ADExtractor.Tests
 	{
 		public const string Connection = "LDAP://127.0.0.1:3890/dc=example,dc=test";
 		public const string BindUser = "cn=admin,dc=example,dc=test";
+		public const int UsageExitCode = 256 - 3;
+		public const int ErrorExitCode = 256 - 4;
 
 		private static readonly string Exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ADExtractor.exe");
 

@@ -27,7 +27,7 @@ namespace telsaTia.ADExtractor.Tests
 		{
 			var run = RunSql("providerName=\"Nope\"", "SELECT 1");
 
-			Assert.Equal(256 - 4, run.ExitCode);
+			Assert.Equal(ProgramRunner.ErrorExitCode, run.ExitCode);
 			Assert.Contains("The ADO.NET provider 'Nope' was not found. Registered providers:", run.Error);
 			Assert.Contains("Mono Sqlite Provider (Mono.Data.Sqlite)", run.Error);
 		}
@@ -39,7 +39,7 @@ namespace telsaTia.ADExtractor.Tests
 			var stopped = RunSql("providerName=\"Mono.Data.Sqlite\"", insert);
 			var continued = RunSql("providerName=\"Mono.Data.Sqlite\" continueOnError=\"true\"", insert, "--quiet");
 
-			Assert.Equal(256 - 4, stopped.ExitCode);
+			Assert.Equal(ProgramRunner.ErrorExitCode, stopped.ExitCode);
 			Assert.Contains("[Warning] Parameter '@undeclared' is used in the command text", stopped.Output);
 			Assert.Single(Regex.Matches(stopped.Output, "no such table: Missing"));
 			var log = File.ReadAllText(Directory.GetFiles(stopped.WorkDir, "error_*.log").Single());
