@@ -23,7 +23,7 @@ namespace telsaTia.ADExtractor.Core.Exporters.Csv
 		{
 			get
 			{
-				if (!String.IsNullOrWhiteSpace(_separator))
+				if (!String.IsNullOrEmpty(_separator))
 					return _separator;
 				return ";";
 			}

@@ -58,12 +58,15 @@ namespace telsaTia.ADExtractor.Core
 
         private string CsvEncode(string separator, object value)
         {
-            return string.Format("{0}{1}", value.ToString().Replace(separator, separator + separator), separator);
+            string text = value.ToString();
+            if (text.Contains(separator))
+                text = string.Format("\"{0}\"", text.Replace("\"", "\"\""));
+            return string.Format("{0}{1}", text, separator);
         }
 
         private string GetSeparator(CsvExporterConfiguration config)
         {
-            if (!string.IsNullOrWhiteSpace(config.Separator))
+            if (!string.IsNullOrEmpty(config.Separator))
                 return config.Separator;
 
             return ";";
