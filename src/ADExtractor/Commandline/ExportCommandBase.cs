@@ -215,6 +215,11 @@ namespace telsaTia.ADExtractor
 					continue;
 				}
 
+				if (char.IsControl(key.KeyChar))
+				{
+					continue;
+				}
+
 				LdapPassword += key.KeyChar;
 				Console.Write('*');
 			}

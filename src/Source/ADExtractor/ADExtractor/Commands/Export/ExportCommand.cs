@@ -82,6 +82,16 @@ namespace telsaTia.ADExtractor
                 if (info.Key == ConsoleKey.Enter)
                     break;
 
+                if (char.IsControl(info.KeyChar))
+                {
+                    if (info.Key == ConsoleKey.Backspace && !string.IsNullOrEmpty(LdapPassword))
+                    {
+                        LdapPassword = LdapPassword.Remove(LdapPassword.Length - 1);
+                        Console.Write("\b \b");
+                    }
+                    continue;
+                }
+
                 LdapPassword += info.KeyChar;
                 Console.Write('*');
             }
