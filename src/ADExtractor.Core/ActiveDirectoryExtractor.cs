@@ -172,15 +172,17 @@ namespace telsaTia.ADExtractor.Core
 								   SizeLimit = 1
 							   };
 
-			var res = new ActiveDirectoryExtractor().QueryActiveDirectory(subQuery);
-			if (res.Count == 0)
+			using (var res = new ActiveDirectoryExtractor().QueryActiveDirectory(subQuery))
 			{
-				return currentValue;
+				if (res.Count == 0)
+				{
+					return currentValue;
+				}
+
+				var searchResult = res[0];
+
+				currentValue = searchResult.Properties[subProp.PropertyName].Count > subProp.SingleValueIndex ? searchResult.Properties[subProp.PropertyName][subProp.SingleValueIndex] : null;
 			}
-
-			var searchResult = res[0];
-
-			currentValue = searchResult.Properties[subProp.PropertyName].Count > subProp.SingleValueIndex ? searchResult.Properties[subProp.PropertyName][subProp.SingleValueIndex] : null;
 
 			if (currentValue != null && currentSubProperty < prop.SubProperties.Length - 1)
 			{
