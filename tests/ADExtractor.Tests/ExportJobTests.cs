@@ -24,6 +24,9 @@ namespace telsaTia.ADExtractor.Tests
 			Assert.Contains("Alice Admin;Alice Admin;" + AlicePath + ";", run.Output);
 			Assert.Contains("Bob Builder;\"Builder; Bob\";", run.Output);
 			Assert.Equal(4, run.Output.Split('\n').Count(l => l.Contains(";")));
+
+			var tabbed = new ProgramRunner().Run("CSV", "-q", Users, "-f", "cn,displayName", "-c", ProgramRunner.Connection, "-s", "\t");
+			Assert.Contains("cn\tdisplayName\tPath\t", tabbed.Output);
 		}
 
 		[Fact]
@@ -66,7 +69,7 @@ namespace telsaTia.ADExtractor.Tests
 		public void Credentials()
 		{
 			var withPassword = new ProgramRunner().Run("-q", Users, "-f", "cn", "-c", ProgramRunner.Connection, "-u", ProgramRunner.BindUser, "-p", "secret");
-			var asked = new ProgramRunner().RunAtTerminal("secret\r", "-q", Users, "-f", "cn", "-c", ProgramRunner.Connection, "-u", ProgramRunner.BindUser);
+			var asked = new ProgramRunner().RunAtTerminal("sec\tret\r", "-q", Users, "-f", "cn", "-c", ProgramRunner.Connection, "-u", ProgramRunner.BindUser);
 
 			Assert.Equal(0, withPassword.ExitCode);
 			Assert.Contains("Alice Admin;", withPassword.Output);
