@@ -2,7 +2,6 @@ using System;
 using System.DirectoryServices;
 using System.Linq;
 using telsaTia.ADExtractor.Core.Formatters;
-using Format = telsaTia.ADExtractor.Core.Formatters.IFormatter;
 
 namespace telsaTia.ADExtractor.Core
 {
@@ -13,7 +12,7 @@ namespace telsaTia.ADExtractor.Core
 	{
 
 		/// <summary>
-		/// The <see cref="Format" />-factory-instance
+		/// The <see cref="IFormatter" />-factory-instance
 		/// </summary>
 		public static readonly FormatterFactory FormatterFactory;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using telsaTia.ADExtractor.Core.Formatters;
 using System;
 using System.Text.RegularExpressions;
-using Properties = telsaTia.ADExtractor.Core.Properties;
 namespace telsaTia.ADExtractor.Core
 {
 	/// <summary>

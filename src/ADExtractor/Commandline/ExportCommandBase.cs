@@ -2,7 +2,6 @@ using System;
 using System.DirectoryServices;
 using telsaTia.ADExtractor.Core;
 using telsaTia.ADExtractor.Properties;
-using ConsoleKey = System.ConsoleKey;
 using CommandLineParser.Arguments;
 using telsaTia.ADExtractor.Core.Exporters;
 using telsaTia.ADExtractor.Core.Exporters.Csv;
