@@ -36,7 +36,7 @@ namespace telsaTia.ADExtractor
 
         public int Execute()
         {
-            var aDExtractor = new ActiveDirectoryExtractor();
+            var extractor = new ActiveDirectoryExtractor();
 
             if (string.IsNullOrWhiteSpace(Query) || string.IsNullOrWhiteSpace(PropertiesToLoad))
                 return 1;
@@ -52,7 +52,7 @@ namespace telsaTia.ADExtractor
                 Username = LdapUsername,
                 Password = LdapPassword
             };
-            SearchResultCollection results = aDExtractor.QueryActiveDirectory(queryInformation);
+            SearchResultCollection results = extractor.QueryActiveDirectory(queryInformation);
 
             var resultExporter = new CsvExporter();
             resultExporter.Export(queryInformation, results, new CsvExporterConfiguration

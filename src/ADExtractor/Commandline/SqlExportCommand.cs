@@ -33,14 +33,14 @@ namespace telsaTia.ADExtractor
 		/// <returns></returns>
 		protected override bool Export(QueryInformation query, System.DirectoryServices.SearchResultCollection result)
 		{
-			var ex = new SqlExporter {DontWarnUndeclaredParameters = Silent};
+			var exporter = new SqlExporter {DontWarnUndeclaredParameters = Silent};
 			if (Silent)
 			{
-				ex.LogMessage += (o, e) => Console.WriteLine(e.Message);
+				exporter.LogMessage += (o, e) => Console.WriteLine(e.Message);
 			}
 			else
 			{
-				ex.LogMessage += (o, e) => Console.WriteLine(Resources.LogMessageOutput, e.Severity, e.Message);
+				exporter.LogMessage += (o, e) => Console.WriteLine(Resources.LogMessageOutput, e.Severity, e.Message);
 			}
 
 			SqlExporterConfiguration cfg;
@@ -54,7 +54,7 @@ namespace telsaTia.ADExtractor
 				cfg.ConnectionString = DbConnectionString;
 			}
 
-			ex.Export(query, result, cfg);
+			exporter.Export(query, result, cfg);
 			return true;
 		}
 
@@ -64,11 +64,11 @@ namespace telsaTia.ADExtractor
 		/// <returns></returns>
 		public override string GetAdditionalHelpText()
 		{
-			var ex = new SqlExporter { DontWarnUndeclaredParameters = Silent };
+			var exporter = new SqlExporter { DontWarnUndeclaredParameters = Silent };
 			var fvi = FileVersionInfo.GetVersionInfo(typeof(Program).Assembly.Location);
 			var content = string.Format(Resources.SimpleUsageExample,Path.GetFileName(fvi.FileName),
 				@"SQL -i sql.xml -q ""(&(objectCategory=User)(initials=*))"" -f objectSID,displayName,Manager:manager.samAccountName,count(memberof)");
-			content += string.Format(Resources.KnownSqlProviders, ex.GetRegisteredDbProviders());
+			content += string.Format(Resources.KnownSqlProviders, exporter.GetRegisteredDbProviders());
 			return content;
 		}
 	}
