@@ -7,9 +7,9 @@ using Xunit;
 namespace telsaTia.ADExtractor.Tests
 {
 	/// <summary>
-	/// One test a job, each through ADExtractor.exe as a user starts it
+	/// ADExtractor.exe, run as a user starts it
 	/// </summary>
-	public class ExportJobTests
+	public class ProgramTests
 	{
 		private const string Users = "(objectClass=inetOrgPerson)";
 		private const string AlicePath = "ldap://127.0.0.1:3890/cn=Alice Admin,ou=Users,dc=example,dc=test";
