@@ -53,9 +53,7 @@ namespace telsaTia.ADExtractor.Core
 					searcher.Filter = query.Query;
 					try
 					{
-						SearchResultCollection result = searcher.FindAll(); //queries the active directory
-
-						return result;
+						return searcher.FindAll(); //queries the active directory
 					}
 					catch (DirectoryServicesCOMException dsce)
 					{

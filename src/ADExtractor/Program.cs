@@ -170,8 +170,7 @@ namespace telsaTia.ADExtractor
 				effectiveArgs = args.Skip(1).ToArray();
 			}
 
-			var cmd = (ExportCommandBase) Activator.CreateInstance(exporterType);
-			return cmd;
+			return (ExportCommandBase) Activator.CreateInstance(exporterType);
 		}
 	}
 }

@@ -23,8 +23,7 @@ namespace telsaTia.ADExtractor.Core.Extensions
 				if (resourceStream == null)
 					throw new NotSupportedException(String.Format("Cannot locate resource '{0}'", resourceKey));
 
-				var schema = XmlSchema.Read(resourceStream, null);
-				return schema;
+				return XmlSchema.Read(resourceStream, null);
 			}
 		}
 
@@ -76,9 +75,7 @@ namespace telsaTia.ADExtractor.Core.Extensions
 		public static T Load<T>(XmlReader reader) where T : class
 		{
 			XmlSerializer configDeserializer = new XmlSerializer(typeof(T));
-			var configuration = (T)configDeserializer.Deserialize(reader);
-
-			return configuration;
+			return (T)configDeserializer.Deserialize(reader);
 		}
 
 		private static void OnValidationEvent(object sender, ValidationEventArgs e)

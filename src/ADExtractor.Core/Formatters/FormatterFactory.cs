@@ -39,9 +39,7 @@ namespace telsaTia.ADExtractor.Core.Formatters
 			if (formatter == null)
 				return value;
 
-			value = formatter.Format(attributeName, value, valueSeparator);
-
-			return value;
+			return formatter.Format(attributeName, value, valueSeparator);
 		}
 	}
 }

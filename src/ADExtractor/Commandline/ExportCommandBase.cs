@@ -145,8 +145,7 @@ namespace telsaTia.ADExtractor
 		protected virtual SearchResultCollection RunQuery(QueryInformation query)
 		{
 			var extractor = new ActiveDirectoryExtractor();
-			var result = extractor.QueryActiveDirectory(query);
-			return result;
+			return extractor.QueryActiveDirectory(query);
 		}
 
 		/// <summary>
@@ -159,7 +158,7 @@ namespace telsaTia.ADExtractor
 			foreach (var property in properties)
 				property.ValueSeparator = MultiValueSeparator;
 
-			var query = new QueryInformation
+			return new QueryInformation
 			{
 				Query = Query,
 				PropertiesToLoad = properties,
@@ -168,7 +167,6 @@ namespace telsaTia.ADExtractor
 				Password = LdapPassword,
 				SizeLimit = SizeLimit
 			};
-			return query;
 		}
 
 		/// <summary>
